@@ -1,0 +1,9 @@
+using Microsoft.Extensions.Options;
+
+namespace SalesModule.Client.Core;
+
+
+[OptionsValidator]
+public partial class ClientCoreSettingsValidator : IValidateOptions<ClientCoreSettings>
+{
+}

@@ -1,0 +1,24 @@
+/*
+ * Writes head content straight into the render tree: the policy component at sequence 0, then a
+ * conditional robots tag.
+ */
+using Microsoft.AspNetCore.Components;
+using SalesModule.Shared.Infrastructure.Services;
+
+namespace SalesModule.Client.Core.Components.Layout;
+
+public class AppHead : ComponentBase
+{
+    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<ContentSecurityPolicy>(0);
+        builder.CloseComponent();
+
+        if (!AppEnvironment.IsProduction() && !AppPlatform.IsBlazorHybrid)
+        {
+            // The fixed sequence number keeps render diffing stable when this branch appears or
+            // disappears between renders.
+            builder.AddMarkupContent(1, "<meta name=\"robots\" content=\"noindex, nofollow\">");
+        }
+    }
+}

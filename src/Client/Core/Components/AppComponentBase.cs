@@ -100,4 +100,6 @@ public class AppComponentBase : ComponentBase, IAsyncDisposable
 /// <summary>Base of routable pages.</summary>
 public class AppPageBase : AppComponentBase
 {
+    /// <summary>The culture segment that routes such as {culture?}/user-groups carry.</summary>
+    [Parameter] public string? culture { get; set; }
 }

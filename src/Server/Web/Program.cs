@@ -6,6 +6,8 @@ using SalesModule.StandIns;
 
 var builder = WebApplication.CreateBuilder(args);
 AppEnvironment.Current = builder.Environment.EnvironmentName;
+// Serves the libraries' static files (framework script, stand-in script, images) from the build output in every environment.
+builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 builder.Services.AddCascadingAuthenticationState();

@@ -88,6 +88,11 @@ public class ComponentTests : BunitContext
         var support = store.Roles.First(r => r.Name == "Support").Id;
         page.FindAll("[role=tab]").First(t => t.TextContent == "Features").Click();
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".feature input:not([disabled])")));
+        Assert.Equal("", page.Find(".features-editor input[type=search]").GetAttribute("value") ?? "");
+        page.Find(".features-editor input[type=search]").Input("user");
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".feature").Count));
+        Assert.Contains("Manage users", page.Markup);
+        Assert.DoesNotContain("Manage products", page.Markup);
         page.FindAll(".feature input").First().Change(true);
         page.WaitForAssertion(() => Assert.Contains(store.Claims, c => c.RoleId == support && c.ClaimType == "features"));
     }

@@ -245,6 +245,10 @@ public partial class RolesPage : AppPageBase
             ExceptionHandler.Handle(exp);
             return new([], 0);
         }
+        finally
+        {
+            StateHasChanged();
+        }
     }
 
     /// <summary>

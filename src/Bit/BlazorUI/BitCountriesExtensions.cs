@@ -4,7 +4,6 @@
  * name, or when no country's two-letter code matches.
  */
 using System.Globalization;
-using SalesModule.Shared.Infrastructure.Services;
 
 namespace Bit.BlazorUI;
 

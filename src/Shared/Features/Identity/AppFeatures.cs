@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
-using SalesModule.Shared.Infrastructure.Constants;
 
 namespace SalesModule.Shared.Features.Identity;
 

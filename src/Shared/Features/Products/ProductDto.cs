@@ -1,5 +1,3 @@
-using SalesModule.Client.Core.Infrastructure.Services;
-
 namespace SalesModule.Shared.Features.Products;
 
 public class ProductDto

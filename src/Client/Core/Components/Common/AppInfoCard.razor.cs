@@ -8,11 +8,7 @@
  * own region so that rows can share inner sequence numbers, and Link supplies the fragments for
  * the build rows.
  */
-using System;
-using System.Linq;
 using System.Reflection;
-using Bit.BlazorUI;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
 namespace SalesModule.Client.Core.Components.Common;
@@ -97,11 +93,11 @@ public class AppInfoCard : AppComponentBase
     /// The match ignores case, so "Prod" maps to Success and "DEV" to Warning; any other value,
     /// such as "Staging", or a null Environment falls through to Info.
     /// </summary>
-    private Bit.BlazorUI.BitColor EnvironmentColor => Environment?.ToLowerInvariant() switch
+    private BitColor EnvironmentColor => Environment?.ToLowerInvariant() switch
     {
-        "production" or "prod" => Bit.BlazorUI.BitColor.Success,
-        "development" or "dev" => Bit.BlazorUI.BitColor.Warning,
-        _ => Bit.BlazorUI.BitColor.Info,
+        "production" or "prod" => BitColor.Success,
+        "development" or "dev" => BitColor.Warning,
+        _ => BitColor.Info,
     };
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

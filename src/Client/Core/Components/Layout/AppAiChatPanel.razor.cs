@@ -8,12 +8,6 @@
  */
 using Microsoft.AspNetCore.Components.WebAssembly.Services;
 using SalesModule.Client.Core.Components.Layout.AiChat;
-using SalesModule.Shared.Infrastructure.Services;
-using SalesModule.Client.Core.Infrastructure.Services;
-using System.Runtime.ExceptionServices;
-using Microsoft.JSInterop;
-using System.Net.Http.Json;
-using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Components.Routing;
 
 namespace SalesModule.Client.Core.Components.Layout;

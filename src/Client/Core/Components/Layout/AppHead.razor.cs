@@ -2,9 +2,6 @@
  * Writes head content straight into the render tree: the policy component at sequence 0, then a
  * conditional robots tag.
  */
-using Microsoft.AspNetCore.Components;
-using SalesModule.Shared.Infrastructure.Services;
-
 namespace SalesModule.Client.Core.Components.Layout;
 
 public class AppHead : ComponentBase

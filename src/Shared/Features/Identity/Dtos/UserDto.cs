@@ -1,5 +1,3 @@
-using SalesModule.Client.Core.Infrastructure.Services;
-
 namespace SalesModule.Shared.Features.Identity.Dtos;
 
 public class UserDto

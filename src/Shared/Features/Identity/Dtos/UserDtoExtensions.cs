@@ -4,8 +4,6 @@
  * online, under fifteen is away or recently, and anything older is offline or a local time.
  */
 using Microsoft.Extensions.Localization;
-using SalesModule.Client.Core.Infrastructure.Services;
-using SalesModule.Shared.Resources;
 
 namespace SalesModule.Shared.Features.Identity.Dtos;
 

@@ -5,8 +5,6 @@
  * horizontal card. Each card's ask button goes through Ask, which builds a localized question
  * around the product name and hands it to the parent through OnAsk.
  */
-using Bit.BlazorUI;
-using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using SalesModule.Shared.Features.Products;
 
@@ -72,7 +70,7 @@ public class ProductsCard : AppComponentBase
             builder.AddComponentParameter(4, "Horizontal", true);
             builder.AddComponentParameter(5, "FitHeight", true);
             builder.AddComponentParameter(6, "Gap", "0.5rem");
-            builder.AddComponentParameter(7, "VerticalAlign", (BitAlignment?)BitAlignment.Center);
+            builder.AddComponentParameter(7, "VerticalAlign", BitAlignment.Center);
             // Header row with an icon and the payload title. The null-conditional on `Shown` lets
             // the title render as empty rather than throw.
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(header =>
@@ -82,8 +80,8 @@ public class ProductsCard : AppComponentBase
                 header.CloseComponent();
 
                 header.OpenComponent<BitText>(12);
-                header.AddComponentParameter(13, "Typography", (BitTypography?)BitTypography.Subtitle2);
-                header.AddComponentParameter(14, "Weight", (BitFontWeight?)BitFontWeight.SemiBold);
+                header.AddComponentParameter(13, "Typography", BitTypography.Subtitle2);
+                header.AddComponentParameter(14, "Weight", BitFontWeight.SemiBold);
                 header.AddAttribute(15, "ChildContent", (RenderFragment)(text => text.AddContent(16, Shown?.Title)));
                 header.CloseComponent();
             }));
@@ -120,8 +118,8 @@ public class ProductsCard : AppComponentBase
                     builder.AddAttribute(25, "FloatingActions", (RenderFragment)(actions =>
                     {
                         actions.OpenComponent<BitTag>(26);
-                        actions.AddComponentParameter(27, "Size", (BitSize?)BitSize.Small);
-                        actions.AddComponentParameter(28, "Color", (BitColor?)BitColor.Primary);
+                        actions.AddComponentParameter(27, "Size", BitSize.Small);
+                        actions.AddComponentParameter(28, "Color", BitColor.Primary);
                         actions.AddComponentParameter(29, "Text", (string)Localizer[nameof(AppStrings.AiChatProductsBestMatch)]);
                         actions.CloseComponent();
                     }));
@@ -130,7 +128,7 @@ public class ProductsCard : AppComponentBase
                         cover.OpenComponent<BitImage>(31);
                         cover.AddComponentParameter(32, "FadeIn", true);
                         cover.AddComponentParameter(33, "MaximizeFrame", true);
-                        cover.AddComponentParameter(34, "ImageFit", (BitImageFit?)BitImageFit.CenterCover);
+                        cover.AddComponentParameter(34, "ImageFit", BitImageFit.CenterCover);
                         cover.AddComponentParameter(35, "Alt", product.PrimaryImageAltText);
                         cover.AddComponentParameter(36, "FallbackSrc", "_content/SalesModule.Client.Core/images/car_placeholder.png");
                         cover.AddComponentParameter(37, "Src", image);
@@ -155,9 +153,9 @@ public class ProductsCard : AppComponentBase
                                 {
                                     tags.OpenComponent<BitTag>(45);
                                     tags.AddComponentParameter(46, "Text", highlight);
-                                    tags.AddComponentParameter(47, "Size", (BitSize?)BitSize.Small);
-                                    tags.AddComponentParameter(48, "Color", (BitColor?)BitColor.Success);
-                                    tags.AddComponentParameter(49, "Variant", (BitVariant?)BitVariant.Outline);
+                                    tags.AddComponentParameter(47, "Size", BitSize.Small);
+                                    tags.AddComponentParameter(48, "Color", BitColor.Success);
+                                    tags.AddComponentParameter(49, "Variant", BitVariant.Outline);
                                     tags.AddComponentParameter(50, "IconName", "Accept");
                                     tags.CloseComponent();
                                 }
@@ -172,13 +170,13 @@ public class ProductsCard : AppComponentBase
                         footer.OpenComponent<BitStack>(52);
                         footer.AddComponentParameter(53, "Horizontal", true);
                         footer.AddComponentParameter(54, "FitHeight", true);
-                        footer.AddComponentParameter(55, "VerticalAlign", (BitAlignment?)BitAlignment.Center);
+                        footer.AddComponentParameter(55, "VerticalAlign", BitAlignment.Center);
                         footer.AddAttribute(56, "ChildContent", (RenderFragment)(row =>
                         {
                             row.OpenComponent<BitText>(57);
                             row.AddComponentParameter(58, "Numeric", true);
-                            row.AddComponentParameter(59, "Color", (BitColor?)BitColor.Primary);
-                            row.AddComponentParameter(60, "Typography", (BitTypography?)BitTypography.H6);
+                            row.AddComponentParameter(59, "Color", BitColor.Primary);
+                            row.AddComponentParameter(60, "Typography", BitTypography.H6);
                             row.AddAttribute(61, "ChildContent", (RenderFragment)(price => price.AddContent(62, product.FormattedPrice)));
                             row.CloseComponent();
 
@@ -186,8 +184,8 @@ public class ProductsCard : AppComponentBase
                             row.CloseComponent();
 
                             row.OpenComponent<BitButton>(66);
-                            row.AddComponentParameter(67, "Size", (BitSize?)BitSize.Small);
-                            row.AddComponentParameter(68, "Variant", (BitVariant?)BitVariant.Text);
+                            row.AddComponentParameter(67, "Size", BitSize.Small);
+                            row.AddComponentParameter(68, "Variant", BitVariant.Text);
                             row.AddComponentParameter(69, "IconName", "Chat");
                             // The handler runs only when the button is clicked, long after the
                             // loop has moved on. It therefore captures `product`, a local declared
@@ -209,8 +207,8 @@ public class ProductsCard : AppComponentBase
                     if (products.Count > 1)
                     {
                         builder.OpenComponent<BitText>(73);
-                        builder.AddComponentParameter(74, "Typography", (BitTypography?)BitTypography.Caption1);
-                        builder.AddComponentParameter(75, "Color", (BitColor?)BitColor.SecondaryForeground);
+                        builder.AddComponentParameter(74, "Typography", BitTypography.Caption1);
+                        builder.AddComponentParameter(75, "Color", BitColor.SecondaryForeground);
                         builder.AddAttribute(76, "ChildContent", (RenderFragment)(text => text.AddContent(77, (string)Localizer[nameof(AppStrings.AiChatProductsAlsoAGoodFit)])));
                         builder.CloseComponent();
                     }
@@ -223,7 +221,7 @@ public class ProductsCard : AppComponentBase
                     builder.AddComponentParameter(79, "FullWidth", true);
                     builder.AddComponentParameter(80, "Horizontal", true);
                     builder.AddComponentParameter(81, "CoverWidth", "5.5rem");
-                    builder.AddComponentParameter(82, "Size", (BitSize?)BitSize.Small);
+                    builder.AddComponentParameter(82, "Size", BitSize.Small);
                     builder.AddComponentParameter(83, "Class", "product");
                     builder.AddComponentParameter(84, "Href", product.PageUrl);
                     builder.AddComponentParameter(85, "Title", title);
@@ -235,7 +233,7 @@ public class ProductsCard : AppComponentBase
                     {
                         cover.OpenComponent<BitImage>(89);
                         cover.AddComponentParameter(90, "MaximizeFrame", true);
-                        cover.AddComponentParameter(91, "ImageFit", (BitImageFit?)BitImageFit.CenterCover);
+                        cover.AddComponentParameter(91, "ImageFit", BitImageFit.CenterCover);
                         cover.AddComponentParameter(92, "Alt", product.PrimaryImageAltText);
                         cover.AddComponentParameter(93, "FallbackSrc", "_content/SalesModule.Client.Core/images/car_placeholder.png");
                         cover.AddComponentParameter(94, "Src", image);
@@ -248,8 +246,8 @@ public class ProductsCard : AppComponentBase
                         var askText = (string)Localizer[nameof(AppStrings.AiChatProductsAsk)];
                         actions.OpenComponent<BitButton>(96);
                         actions.AddComponentParameter(97, "IconOnly", true);
-                        actions.AddComponentParameter(98, "Size", (BitSize?)BitSize.Small);
-                        actions.AddComponentParameter(99, "Variant", (BitVariant?)BitVariant.Text);
+                        actions.AddComponentParameter(98, "Size", BitSize.Small);
+                        actions.AddComponentParameter(99, "Variant", BitVariant.Text);
                         actions.AddComponentParameter(100, "IconName", "Chat");
                         actions.AddComponentParameter(101, "Title", askText);
                         actions.AddComponentParameter(102, "AriaLabel", askText);

@@ -6,10 +6,6 @@
  */
 using System.Globalization;
 
-using Bit.BlazorUI;
-
-using SalesModule.Client.Core.Infrastructure.Services;
-
 namespace SalesModule.Client.Core.Components.Layout.Diagnostic;
 
 public partial class AppStatusPagePanel : AppComponentBase
@@ -52,7 +48,7 @@ public partial class AppStatusPagePanel : AppComponentBase
     // The same summary document that StatusPageService reads. Evaluating the notice
     // through StatusNotice.From shows what the app would do with it.
 
-    private StatusPageSummary? Summary => read?.Summary ?? null;
+    private StatusPageSummary? Summary => read?.Summary;
 
     /// <summary>
     /// Evaluated with the current UTC time on each access, not with the time of the read.
@@ -159,5 +155,5 @@ public partial class AppStatusPagePanel : AppComponentBase
     /// <summary>
     /// Null in, null out, so callers can substitute text such as "open-ended".
     /// </summary>
-    private string? Time(DateTimeOffset? at) => at is null ? null : Time((DateTimeOffset)at);
+    private string? Time(DateTimeOffset? at) => at is null ? null : Time(at.Value);
 }

@@ -5,13 +5,9 @@
  * from a user group. Only direct claims are ever revoked. collapsedGroups holds the keys of
  * collapsed groups and is emptied on every search.
  */
-using Bit.BlazorUI;
-using Microsoft.AspNetCore.Components;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
-using Microsoft.AspNetCore.Components.Authorization;
 using SalesModule.Shared.Features.Identity.Dtos;
-using SalesModule.Shared.Infrastructure.Services;
 
 namespace SalesModule.Client.Core.Components.Pages.Management;
 

@@ -6,22 +6,11 @@
  * button stays enabled only while the entry differs from the stored claim. Save then hands the
  * host a one-claim list through OnAdd, OnUpdate or OnDelete.
  */
-using System;
-using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using System.Linq;
 using System.Linq.Expressions;
-using System.Security.Claims;
-using System.Threading.Tasks;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
-using Microsoft.Extensions.DependencyInjection;
-using Bit.BlazorUI;
 using SalesModule.Shared;
 using SalesModule.Shared.Features.Identity.Dtos;
-using SalesModule.Shared.Infrastructure.Services;
 
 namespace SalesModule.Client.Core.Components.Pages.Management;
 

@@ -8,14 +8,7 @@
  * change first asks AuthManager for elevated access and returns silently if refused, then usually
  * updates local state or refreshes only the affected list.
  */
-using System.Diagnostics.CodeAnalysis;
-using System.Security.Claims;
-using SalesModule.Shared.Features.Identity;
-using SalesModule.Client.Core.Components.Common;
 using SalesModule.Shared.Features.Identity.Dtos;
-using SalesModule.Client.Core.Infrastructure.Services;
-using SalesModule.Shared.Infrastructure.Constants;
-using SalesModule.Shared.Infrastructure.Services;
 using SalesModule.Shared.Infrastructure.Services.Contracts;
 
 namespace SalesModule.Client.Core.Components.Pages.Management;
@@ -24,7 +17,7 @@ namespace SalesModule.Client.Core.Components.Pages.Management;
 [Route("{culture?}/user-groups")]
 [Authorize(Policy = "TENANT_SELECTED")]
 [Authorize(Policy = "PRIVILEGED_ACCESS")]
-[Authorize(Policy = "1.5")]
+[Authorize(Policy = AppFeatures.Management.ViewUserGroups)]
 public partial class RolesPage : AppPageBase
 {
     [AutoInject] private IRoleManagementController roleManagementController = default!;
@@ -95,7 +88,7 @@ public partial class RolesPage : AppPageBase
     {
         await base.OnInitAsync();
 
-        canManageRoles = (await AuthenticationStateTask).User.HasFeature("1.1");
+        canManageRoles = (await AuthenticationStateTask).User.HasFeature(AppFeatures.Management.ManageRoles);
         if (canManageRoles)
         {
             quotaDefaults = await roleManagementController.GetQuotaDefaults(CurrentCancellationToken);
@@ -352,16 +345,16 @@ public partial class RolesPage : AppPageBase
     {
         // For these two names the feature tab shows implied features, and both claim editors are
         // disabled.
-        return roleName is "g-admin" or "t-admin";
+        return roleName is AppRoles.GlobalAdmin or AppRoles.TenantAdmin;
     }
 
     private static List<ClaimDto> AdminRoleFeatures(string roleName)
     {
         // Builds read-only feature claims from the features AppFeatures implies for this role
-        // name, taking each tuple's second item as the claim value.
+        // name.
         return AppFeatures
             .GetRoleImpliedFeatures(name => name == roleName)
-            .Select(f => new ClaimDto { ClaimType = "features", ClaimValue = f.Item2 })
+            .Select(f => new ClaimDto { ClaimType = ClaimsPrincipalExtensions.FeatureClaimType, ClaimValue = f.Feature })
             .ToList();
     }
 
@@ -463,9 +456,9 @@ public partial class RolesPage : AppPageBase
     {
         if (selectedRole is null) return;
 
-        // The group named "g-admin" cannot be emptied; this is checked before asking for elevated
+        // The global admin group cannot be emptied; this is checked before asking for elevated
         // access, with an error shown instead.
-        if (selectedRole.Name == "g-admin")
+        if (selectedRole.Name == AppRoles.GlobalAdmin)
         {
             SnackBarService.Error(Localizer[nameof(SalesModuleResources.UserCantUnassignAllGlobalAdminsErrorMessage)]);
             return;

@@ -6,7 +6,6 @@
  * through SwitchTo, which records the chosen id, awaits the parent's OnSwitch and clears the id
  * afterwards.
  */
-using Bit.BlazorUI;
 using Microsoft.AspNetCore.Components.Rendering;
 using SalesModule.Shared.Features.Tenants.Dtos;
 
@@ -112,7 +111,7 @@ public class TenantSwitchList : AppComponentBase
         if (invitations.Length != 0)
         {
             builder.OpenComponent<BitText>(5);
-            builder.AddComponentParameter(6, "Typography", (BitTypography?)BitTypography.Subtitle2);
+            builder.AddComponentParameter(6, "Typography", BitTypography.Subtitle2);
             builder.AddComponentParameter(7, "Element", "h3");
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(title => title.AddContent(9, Localizer["PendingInvitations"].Value)));
             builder.CloseComponent();
@@ -122,12 +121,12 @@ public class TenantSwitchList : AppComponentBase
                 builder.OpenComponent<BitStack>(10);
                 builder.AddComponentParameter(11, "Horizontal", true);
                 builder.AddComponentParameter(12, "FitHeight", true);
-                builder.AddComponentParameter(13, "VerticalAlign", (BitAlignment?)BitAlignment.Center);
+                builder.AddComponentParameter(13, "VerticalAlign", BitAlignment.Center);
                 builder.AddAttribute(14, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<BitIcon>(15);
                     row.AddComponentParameter(16, "IconName", "Mail");
-                    row.AddComponentParameter(17, "Color", (BitColor?)BitColor.Warning);
+                    row.AddComponentParameter(17, "Color", BitColor.Warning);
                     row.CloseComponent();
 
                     row.OpenComponent<BitText>(19);
@@ -137,7 +136,7 @@ public class TenantSwitchList : AppComponentBase
                     row.CloseComponent();
 
                     row.OpenComponent<BitButton>(25);
-                    row.AddComponentParameter(26, "Color", (BitColor?)BitColor.Success);
+                    row.AddComponentParameter(26, "Color", BitColor.Success);
                     row.AddComponentParameter(27, "IconName", "Accept");
                     row.AddComponentParameter(28, "Loading", IsSwitching(tenant));
                     row.AddComponentParameter(29, "Disabled", IsWaiting(tenant));
@@ -157,7 +156,7 @@ public class TenantSwitchList : AppComponentBase
         if (switchTargets.Length != 0)
         {
             builder.OpenComponent<BitText>(33);
-            builder.AddComponentParameter(34, "Typography", (BitTypography?)BitTypography.Subtitle2);
+            builder.AddComponentParameter(34, "Typography", BitTypography.Subtitle2);
             builder.AddComponentParameter(35, "Element", "h3");
             builder.AddAttribute(36, "ChildContent", (RenderFragment)(title => title.AddContent(37, Localizer["SwitchTenant"].Value)));
             builder.CloseComponent();
@@ -166,7 +165,7 @@ public class TenantSwitchList : AppComponentBase
             {
                 builder.OpenComponent<BitButton>(38);
                 builder.AddComponentParameter(39, "FullWidth", true);
-                builder.AddComponentParameter(40, "Variant", (BitVariant?)BitVariant.Outline);
+                builder.AddComponentParameter(40, "Variant", BitVariant.Outline);
                 builder.AddComponentParameter(41, "IconName", "Org");
                 builder.AddComponentParameter(42, "Styles", new BitButtonClassStyles { Primary = "overflow-wrap:anywhere" });
                 builder.AddComponentParameter(43, "Loading", IsSwitching(tenant));

@@ -2,11 +2,13 @@
  * Writes head content straight into the render tree: the policy component at sequence 0, then a
  * conditional robots tag.
  */
+using Microsoft.AspNetCore.Components.Rendering;
+
 namespace SalesModule.Client.Core.Components.Layout;
 
 public class AppHead : ComponentBase
 {
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<ContentSecurityPolicy>(0);
         builder.CloseComponent();
